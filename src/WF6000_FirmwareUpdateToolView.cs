@@ -739,8 +739,7 @@ namespace WF6000_Firmware_Update_Tool
             catch (Exception ex)
             {
                 Add_LogMessage(enLOGType.ERROR, ex.Message);
-                // The failure path logs a further message using the SUCCESS color.
-                Add_LogMessage(enLOGType.SUCCESS, GetLocalizaionString("String14"));
+                Add_LogMessage(enLOGType.FAIL, GetLocalizaionString("String14"));
             }
 
             Stopped();
@@ -1160,8 +1159,9 @@ namespace WF6000_Firmware_Update_Tool
 
 
 
-            // Only banks 0, 1 and 2 set a base address. Bank 3 leaves address at 0.
-            if (_Selected_serial_flash_bank_index == 0)
+            // Bank 3 (all banks) reads from bank 0's address, where its update writes the whole
+            // image.
+            if (_Selected_serial_flash_bank_index == 0 || _Selected_serial_flash_bank_index == 3)
             {
                 Add_LogMessage(enLOGType.NORMAL, GetLocalizaionString("String37"));
                 address = 0x50000000;
@@ -1337,12 +1337,12 @@ namespace WF6000_Firmware_Update_Tool
             if (!is_aborted && power_save_mode != PowerSaveMode.active)
             {
                 Add_LogMessage(enLOGType.NORMAL, GetLocalizaionString("String41"));
-                // The mode is restored using the same numbers the original comment at the psmode
-                // check lists: auto is written as 2 and power save as 1.
+                // The mode is restored with the numbers the comment at the psmode check lists:
+                // auto is written as 1 and power save as 2.
                 if (power_save_mode == PowerSaveMode.auto)
-                    _dm_serialPort.Write("iwconfig psmode 2\r");
-                else
                     _dm_serialPort.Write("iwconfig psmode 1\r");
+                else
+                    _dm_serialPort.Write("iwconfig psmode 2\r");
 
                 prompt = _dm_serialPort.ReadLine(1000);
             }
