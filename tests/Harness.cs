@@ -350,13 +350,16 @@ namespace WF6000_Firmware_Update_Tool.Tests
 			List<byte> bytes = new List<byte>();
 			byte[] buffer = new byte[count];
 			pollfd fds = new pollfd { fd = _master, events = 1 };
+			Stopwatch stopwatch = Stopwatch.StartNew();
 
-			while (bytes.Count < count && poll(ref fds, 1, timeout_ms) > 0)
+			// poll is retried when Mono's own signals interrupt it.
+			while (bytes.Count < count && stopwatch.ElapsedMilliseconds < timeout_ms)
 			{
+				if (poll(ref fds, 1, timeout_ms - (int)stopwatch.ElapsedMilliseconds) <= 0)
+					continue;
 				int length = (int)read(_master, buffer, (IntPtr)(count - bytes.Count));
-				if (length <= 0)
-					break;
 				bytes.AddRange(buffer.Take(length));
+				stopwatch.Restart();
 			}
 			return bytes.ToArray();
 		}

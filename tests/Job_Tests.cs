@@ -127,6 +127,131 @@ namespace WF6000_Firmware_Update_Tool.Tests
 			}
 		}
 
+		[Fact]
+		public void Update_of_bank_ALL_writes_the_whole_image_at_bank_0_and_the_firmware_at_bank_2_and_verifies()
+		{
+			string file = Firmware_File.Write("update_all.bin", 36000, true, 6, 6);
+			byte[] image = Firmware_File.Contents(file);
+
+			using (Module_Stand_In module = new Module_Stand_In(PORT))
+			using (Tool_Window window = new Tool_Window())
+			{
+				window.Choose_Port(true, PORT);
+				window.Select_File(file);
+				window.Do(() => window.Control<RadioButton>("radioButton_BANK_ALL").Checked = true);
+				window.Click("button_StartStop");
+				window.Wait_For_Job(Message("String13"));
+				module.Wait_For("boot: inc");
+				Assert.Equal(image, module.Read_Flash(0x50000000, image.Length));
+				Assert.Equal(image.Skip(Firmware_File.LOADER_SIZE), module.Read_Flash(0x50204000, image.Length - Firmware_File.LOADER_SIZE));
+
+				window.Do(() => window.Control<ComboBox>("comboBox_Operation").SelectedItem = "Verify");
+				window.Click("button_StartStop");
+				window.Wait_For_Job(Message("String33"));
+				Assert.Contains("0x50008800 verified.", window.Log);
+				Assert.DoesNotContain("diffrent", window.Log);
+			}
+		}
+
+		[Fact]
+		public void Verify_after_an_update_passes_every_block_and_leaves_the_power_save_mode_as_it_found_it()
+		{
+			string file = Firmware_File.Write("verify.bin", 30000, false, 7, 7);
+
+			using (Module_Stand_In module = new Module_Stand_In(PORT, "--psmode 1"))
+			using (Tool_Window window = new Tool_Window())
+			{
+				window.Choose_Port(true, PORT);
+				window.Select_File(file);
+				window.Click("button_StartStop");
+				window.Wait_For_Job(Message("String13"));
+				module.Wait_For("boot: inc");
+
+				window.Do(() => window.Control<ComboBox>("comboBox_Operation").SelectedItem = "Verify");
+				window.Click("button_StartStop");
+				Tool_Window.Wait_Until(() => window.Log.Contains("0x50207400 verified.") && window.Text_Of("button_StartStop") == "START", "verify", 60000);
+				Assert.Equal(30, window.Log.Split('\n').Count(line => line.Trim().EndsWith("verified.")));
+				Assert.Contains("Power Save Mode(auto)", window.Log);
+				Assert.Contains("psmode : auto", module.Ask("iwconfig psmode 99"));
+			}
+		}
+
+		[Fact]
+		public void Verify_against_other_bytes_logs_the_differing_address_and_stops()
+		{
+			string file = Firmware_File.Write("verify_other.bin", 20000, true, 8, 8);
+
+			using (Module_Stand_In module = new Module_Stand_In(PORT))
+			using (Tool_Window window = new Tool_Window())
+			{
+				window.Choose_Port(true, PORT);
+				window.Select_File(file);
+				window.Do(() => window.Control<ComboBox>("comboBox_Operation").SelectedItem = "Verify");
+				window.Click("button_StartStop");
+				Tool_Window.Wait_Until(() => window.Log.Contains("retry...1") && window.Text_Of("button_StartStop") == "START", "verify", 60000);
+				Assert.Contains("0x50000000 is diffrent. Flash[255(0xFF)]", window.Log);
+				Assert.DoesNotContain("verified.", window.Log);
+				Assert.DoesNotContain("command: mem dump 50000400", module.Output);
+			}
+		}
+
+		[Fact]
+		public void Update_over_AT_CMD_UART2_enters_the_mask_ROM_and_writes_the_image_at_bank_0()
+		{
+			string file = Firmware_File.Write("update_rom.bin", 24000, true, 9, 9);
+			byte[] image = Firmware_File.Contents(file);
+
+			using (Module_Stand_In module = new Module_Stand_In(PORT))
+			using (Tool_Window window = new Tool_Window())
+			{
+				window.Choose_Port(false, PORT);
+				window.Select_File(file);
+				window.Click("button_StartStop");
+				window.Wait_For_Job(Message("String13"));
+				Assert.Null(Tool_Window.Open_Form(form => form.Text == "Power Reset"));
+				Assert.Contains("power reset: rom", module.Output);
+				module.Wait_For("boot: inc");
+				Assert.Equal(image, module.Read_Flash(0x50000000, image.Length));
+			}
+		}
+
+		[Fact]
+		public void MAC_read_shows_the_module_address_and_MAC_write_changes_it_but_refuses_other_than_12_hex_digits()
+		{
+			using (Module_Stand_In module = new Module_Stand_In(PORT, "--mac 02:46:8a:ce:13:57"))
+			using (Tool_Window window = new Tool_Window())
+			{
+				window.Choose_Port(true, PORT);
+				window.Click("button_mac_read");
+				Tool_Window.Wait_Until(() => window.Text_Of("textBox_mac") == "02:46:8A:CE:13:57", "the MAC address");
+
+				window.Do(() => window.Control<TextBox>("textBox_mac").Text = "aa-bb-cc-dd-ee-f");
+				window.Click("button_mac_write");
+				Assert.Equal("Mac Address Value Error", Tool_Window.Close_Message_Box());
+				Assert.DoesNotContain("mib mac write", module.Output);
+
+				window.Do(() => window.Control<TextBox>("textBox_mac").Text = "aa-bb-cc-dd-ee-ff");
+				window.Click("button_mac_write");
+				Tool_Window.Wait_Until(() => window.Text_Of("textBox_mac") == "aa:bb:cc:dd:ee:ff", "the written MAC address");
+				Assert.Contains("command: mib mac write AA:BB:CC:DD:EE:FF", module.Output);
+				Assert.Contains("MAC addr: aa:bb:cc:dd:ee:ff", module.Ask("mib mac read"));
+			}
+		}
+
+		[Fact]
+		public void START_without_a_file_is_refused()
+		{
+			using (Module_Stand_In module = new Module_Stand_In(PORT))
+			using (Tool_Window window = new Tool_Window())
+			{
+				window.Choose_Port(true, PORT);
+				window.Click("button_StartStop");
+				Assert.Equal(Message("String3"), Tool_Window.Close_Message_Box());
+				Assert.Equal("START", window.Text_Of("button_StartStop"));
+				Assert.Equal("ready: " + PORT + " (inc mode)", module.Output);
+			}
+		}
+
 		static string[] Last_Log_Lines(Tool_Window window, int count)
 		{
 			string[] lines = window.Log.Split(new[] { '\n' }, System.StringSplitOptions.RemoveEmptyEntries);
