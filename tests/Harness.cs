@@ -181,17 +181,21 @@ namespace WF6000_Firmware_Update_Tool.Tests
 		public void Select_File(string path)
 		{
 			Form dialog = null;
+			ManualResetEvent handled = new ManualResetEvent(false);
 
-			Click("button_SelectFile");
+			View.BeginInvoke((MethodInvoker)(() =>
+			{
+				Control<Button>("button_SelectFile").PerformClick();
+				handled.Set();
+			}));
 			Wait_Until(() => (dialog = Open_Form(form => Buttons(form).Any(b => b.Text.Replace("&", "") == "Open"))) != null, "the file dialog");
 			dialog.Invoke((MethodInvoker)(() =>
 			{
 				All_Controls(dialog).OfType<ComboBox>().First(box => box.DropDownStyle == ComboBoxStyle.DropDown).Text = path;
 				Buttons(dialog).First(b => b.Text.Replace("&", "") == "Open").PerformClick();
 			}));
-			Wait_Until(() => Open_Form(form => form == dialog) == null, "the file dialog to close");
-			// The click handler reads the file after the dialog has closed.
-			Do(() => { });
+			// The click handler reads the file after the dialog has closed, and may show a message.
+			Wait_Until(() => handled.WaitOne(0) || Open_Form(form => form.GetType().Name == "MessageBoxForm") != null, "the file to be read");
 		}
 
 		/// <summary>
