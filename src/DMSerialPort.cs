@@ -59,7 +59,7 @@ namespace WF6000_Firmware_Update_Tool
 		/// </summary>
 		public void Close(bool discard_input)
 		{
-			if (discard_input && _serial_port.IsOpen)
+			if (discard_input)
 				_serial_port.DiscardInBuffer();
 
 			_serial_port.Close();
@@ -98,7 +98,7 @@ namespace WF6000_Firmware_Update_Tool
 			byte[] buffer = new byte[4096];
 			Stopwatch stopwatch = Stopwatch.StartNew();
 
-			while (text.ToString().IndexOf(wait) == -1)
+			while (!text.ToString().Contains(wait))
 			{
 				int rest_ms = timeout_ms - (int)stopwatch.ElapsedMilliseconds;
 				int count;

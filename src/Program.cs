@@ -3,7 +3,7 @@ using System.Windows.Forms;
 
 namespace WF6000_Firmware_Update_Tool
 {
-	static class Program
+	class Program
 	{
 		/// <summary>
 		/// The program's entry point: runs the update tool's window.

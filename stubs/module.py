@@ -13,6 +13,7 @@ it writes to its own output.
 import argparse
 import os
 import pty
+import re
 import select
 import signal
 import sys
@@ -39,8 +40,7 @@ def crc16(data):
 
 
 class Module:
-    def __init__(self, fd, mode, psmode, mac):
-        self.fd = fd
+    def __init__(self, mode, psmode, mac):
         self.mode = mode            # inc, sf, rom, boot (the loader's wait) or xmodem
         self.line_mode = mode       # the mode a transfer returns to
         self.psmode = psmode
@@ -123,9 +123,9 @@ class Module:
         elif line in ("debug reset", "reset 1"):
             self.reboot()
             return
-        elif words[:2] == ["mem", "dump"] and len(words) >= 4:
+        elif words[:2] == ["mem", "dump"] and len(words) >= 4 and re.fullmatch(r"[0-9A-Fa-f]{1,8} [0-9]+", " ".join(words[2:4])):
             reply = self.dump(int(words[2], 16), int(words[3]))
-        elif words[:2] == ["iwconfig", "psmode"]:
+        elif words[:2] == ["iwconfig", "psmode"] and words[2:] in ([], ["0"], ["1"], ["2"], ["99"]):
             reply = self.iwconfig_psmode(words[2:])
         elif line == "mib mac read":
             reply = ["MAC addr: " + self.mac]
@@ -232,7 +232,7 @@ def main():
         os.remove(args.path)
     os.symlink(os.ttyname(slave), args.path)
     signal.signal(signal.SIGTERM, lambda *_: sys.exit(0))
-    module = Module(master, args.mode, args.psmode, args.mac)
+    module = Module(args.mode, args.psmode, args.mac)
     module.log("ready: %s (%s mode)" % (args.path, args.mode))
     try:
         while True:

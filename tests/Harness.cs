@@ -282,11 +282,6 @@ namespace WF6000_Firmware_Update_Tool.Tests
 	{
 		public const int LOADER_SIZE = 16 * 1024;
 
-		public static byte[] Contents(string path)
-		{
-			return File.ReadAllBytes(path);
-		}
-
 		public static string Write(string name, int length, bool with_loader, int build, int seed)
 		{
 			byte[] contents = new byte[length];

@@ -37,14 +37,14 @@ namespace WF6000_Firmware_Update_Tool.Tests
 				module.Dispose();
 				window.Click("button_StartStop");
 				// The mask ROM update can't open the port without the stand-in: it logs the failure
-				// in the failure colours (white on red), not the success ones.
+				// in the failure colours (white text), not the success ones (black text).
 				window.Wait_For_Job(Message("String14"));
-				window.Do(() =>
+				Assert.Equal(System.Drawing.Color.White, window.Get(() =>
 				{
 					RichTextBox log = window.Control<RichTextBox>("richTextBox_Log");
 					log.Select(log.Text.IndexOf(Message("String14")), 1);
-					Assert.Equal(System.Drawing.Color.White, log.SelectionColor);
-				});
+					return log.SelectionColor;
+				}));
 			}
 
 			Tool_Window.Reread_Settings();
@@ -56,6 +56,7 @@ namespace WF6000_Firmware_Update_Tool.Tests
 				Assert.Equal("1000000", window.Text_Of("comboBox_Baudrate"));
 			}
 		}
+
 		[Fact]
 		public void Port_type_AT_CMD_UART2_allows_only_an_update_of_bank_0_or_ALL_at_115200()
 		{
@@ -81,7 +82,7 @@ namespace WF6000_Firmware_Update_Tool.Tests
 		{
 			string loader = Firmware_File.Write("select_loader.bin", 30000, true, 0x2000 + 1234, 2);
 			string plain = Firmware_File.Write("select_plain.bin", 30000, false, 77, 3);
-			string other = Firmware_File.Write("select_other.bin", 30000, false, 0, 4);
+			string other = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "select_other.bin");
 
 			System.IO.File.WriteAllBytes(other, new byte[30000]);
 			using (Tool_Window window = new Tool_Window())
@@ -109,7 +110,7 @@ namespace WF6000_Firmware_Update_Tool.Tests
 		public void Update_over_DM_UART0_writes_bank_2_with_the_image_after_its_loader()
 		{
 			string file = Firmware_File.Write("update_bank2.bin", 40000, true, 5, 5);
-			byte[] firmware = Firmware_File.Contents(file).Skip(Firmware_File.LOADER_SIZE).ToArray();
+			byte[] firmware = System.IO.File.ReadAllBytes(file).Skip(Firmware_File.LOADER_SIZE).ToArray();
 
 			using (Module_Stand_In module = new Module_Stand_In(PORT))
 			using (Tool_Window window = new Tool_Window())
@@ -131,7 +132,7 @@ namespace WF6000_Firmware_Update_Tool.Tests
 		public void Update_of_bank_ALL_writes_the_whole_image_at_bank_0_and_the_firmware_at_bank_2_and_verifies()
 		{
 			string file = Firmware_File.Write("update_all.bin", 36000, true, 6, 6);
-			byte[] image = Firmware_File.Contents(file);
+			byte[] image = System.IO.File.ReadAllBytes(file);
 
 			using (Module_Stand_In module = new Module_Stand_In(PORT))
 			using (Tool_Window window = new Tool_Window())
@@ -148,7 +149,7 @@ namespace WF6000_Firmware_Update_Tool.Tests
 				window.Do(() => window.Control<ComboBox>("comboBox_Operation").SelectedItem = "Verify");
 				window.Click("button_StartStop");
 				window.Wait_For_Job(Message("String33"));
-				Assert.Contains("0x50008800 verified.", window.Log);
+				Assert.Contains("0x50008C00 verified.", window.Log);
 				Assert.DoesNotContain("diffrent", window.Log);
 			}
 		}
@@ -199,7 +200,7 @@ namespace WF6000_Firmware_Update_Tool.Tests
 		public void Update_over_AT_CMD_UART2_enters_the_mask_ROM_and_writes_the_image_at_bank_0()
 		{
 			string file = Firmware_File.Write("update_rom.bin", 24000, true, 9, 9);
-			byte[] image = Firmware_File.Contents(file);
+			byte[] image = System.IO.File.ReadAllBytes(file);
 
 			using (Module_Stand_In module = new Module_Stand_In(PORT))
 			using (Tool_Window window = new Tool_Window())
