@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Configuration;
 using System.Diagnostics;
@@ -105,26 +106,39 @@ namespace WF6000_Firmware_Update_Tool.Tests
 	}
 
 	/// <summary>
-	/// The tool's window on an STA thread of its own, run with Application.Run as Program runs it.
+	/// The tool's window, run with Application.Run as Program runs it. All windows run one after
+	/// the other on the same STA thread: Mono's X11 driver can hand one thread's events to another
+	/// while two window threads are alive, which deadlocked a run once.
 	/// </summary>
 	class Tool_Window : IDisposable
 	{
+		static BlockingCollection<Action> _runs;
 		public WF6000_FirmwareUpdateToolView View;
-		Thread _thread;
+		ManualResetEvent _ended = new ManualResetEvent(false);
 
 		public Tool_Window()
 		{
 			ManualResetEvent shown = new ManualResetEvent(false);
 
-			_thread = new Thread(() =>
+			if (_runs == null)
+			{
+				_runs = new BlockingCollection<Action>();
+				Thread thread = new Thread(() =>
+				{
+					foreach (Action run in _runs.GetConsumingEnumerable())
+						run();
+				});
+				thread.SetApartmentState(ApartmentState.STA);
+				thread.IsBackground = true;
+				thread.Start();
+			}
+			_runs.Add(() =>
 			{
 				View = new WF6000_FirmwareUpdateToolView();
 				View.Shown += (sender, e) => shown.Set();
 				Application.Run(View);
+				_ended.Set();
 			});
-			_thread.SetApartmentState(ApartmentState.STA);
-			_thread.IsBackground = true;
-			_thread.Start();
 			Assert.True(shown.WaitOne(30000), "the window did not open");
 		}
 
@@ -270,7 +284,7 @@ namespace WF6000_Firmware_Update_Tool.Tests
 		public void Dispose()
 		{
 			View.BeginInvoke((MethodInvoker)View.Close);
-			_thread.Join(10000);
+			Assert.True(_ended.WaitOne(10000), "the window did not close");
 		}
 	}
 
