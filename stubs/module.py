@@ -5,8 +5,9 @@ A plain stand-in, not the module's firmware: it opens a pseudo-terminal, links i
 the path given on the command line (a /dev/ttyUSB* path, which Mono lists as a port) and answers
 the commands the update tool sends: its prompts (inc> for the firmware, sf > for the serial flash
 loader, ROM> for the mask ROM), the reset into the loader, XMODEM receive into a flash kept in
-memory, mem dump, the power save mode and the MAC address. It prints each command and each image
-it writes to its own output.
+memory, mem dump, the power save mode and the MAC address (in the firmware only: the loader
+answers the mib commands with an error). It prints each command and each image it writes to its
+own output.
 
     python3 stubs/module.py /dev/ttyUSB0 [--mode inc|sf] [--psmode 0|1|2] [--mac 00:11:22:33:44:55]
 """
@@ -127,9 +128,9 @@ class Module:
             reply = self.dump(int(words[2], 16), int(words[3]))
         elif words[:2] == ["iwconfig", "psmode"] and words[2:] in ([], ["0"], ["1"], ["2"], ["99"]):
             reply = self.iwconfig_psmode(words[2:])
-        elif line == "mib mac read":
+        elif line == "mib mac read" and self.mode == "inc":
             reply = ["MAC addr: " + self.mac]
-        elif words[:3] == ["mib", "mac", "write"] and len(words) == 4:
+        elif words[:3] == ["mib", "mac", "write"] and len(words) == 4 and self.mode == "inc":
             self.mac = words[3].lower()
             reply = ["MAC addr: " + self.mac]
         if reply is None:
