@@ -86,14 +86,22 @@ namespace WF6000_Firmware_Update_Tool
 
 			foreach (Process p in ps)
 			{
-				// Exact, case-sensitive compare; the first match in enumeration order wins.
-				if (p.ProcessName == filename_name)
+				// A process that has exited since the list was taken has no name left to read; it
+				// is passed over.
+				try
 				{
-					// Zero when the matched process has no main window, and also when nothing
-					// matches.
-					handle = p.MainWindowHandle;
+					// Exact, case-sensitive compare; the first match in enumeration order wins.
+					if (p.ProcessName == filename_name)
+					{
+						// Zero when the matched process has no main window, and also when nothing
+						// matches.
+						handle = p.MainWindowHandle;
 
-					break;
+						break;
+					}
+				}
+				catch (InvalidOperationException)
+				{
 				}
 			}
 

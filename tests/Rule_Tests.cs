@@ -1,3 +1,4 @@
+using System.Diagnostics;
 using System.IO.Ports;
 using System.Linq;
 using System.Text;
@@ -7,7 +8,8 @@ using Xunit;
 namespace WF6000_Firmware_Update_Tool.Tests
 {
 	/// <summary>
-	/// The rules the jobs rest on: XMODEM as the receiver asks for it, the CRC, the DM port's reads.
+	/// The rules the jobs rest on: XMODEM as the receiver asks for it, the window search, the CRC, the
+	/// DM port's reads.
 	/// </summary>
 	public class Rule_Tests
 	{
@@ -86,6 +88,23 @@ namespace WF6000_Firmware_Update_Tool.Tests
 			{
 				Assert.Equal(new byte[] { CAN, CAN, CAN }, terminal.Read(3, 25000));
 			}));
+		}
+
+		[Fact]
+		public void Finding_a_window_by_process_name_passes_over_processes_that_exit_meanwhile()
+		{
+			using (Process exiting = Process.Start("sh", "-c 'while :; do /bin/true; done'"))
+			{
+				try
+				{
+					for (int i = 0; i < 100; i++)
+						Assert.Equal(System.IntPtr.Zero, Win32API.FindWindowToHandle("AlphaDM"));
+				}
+				finally
+				{
+					exiting.Kill();
+				}
+			}
 		}
 
 		[Fact]
