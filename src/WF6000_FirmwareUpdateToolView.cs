@@ -11,6 +11,7 @@ using System.Windows.Forms;
 using System.IO;
 using System.Globalization;
 using System.Diagnostics;
+using System.Text.RegularExpressions;
 
 
 namespace WF6000_Firmware_Update_Tool
@@ -1629,15 +1630,15 @@ namespace WF6000_Firmware_Update_Tool
             string result = _dm_serialPort.Read_waitString(2000, "inc> ");
             Add_LogMessage(enLOGType.NORMAL, result);
 
-            if (string.IsNullOrEmpty(result))
+            // A reply without "MAC addr:" and a newline after it holds no address.
+            if (string.IsNullOrEmpty(result) || !Regex.IsMatch(result, "MAC addr:.*\n"))
             {
                 MessageBox.Show(GetLocalizaionString("String45"));
                 Add_LogMessage(enLOGType.ERROR, GetLocalizaionString("String45"));
             }
             else
             {
-                // If "MAC addr:" is missing, IndexOf returns -1, so the search starts at offset 8.
-                // The text up to the next newline is taken as the address.
+                // The text after "MAC addr:" up to the next newline is taken as the address.
                 int index = result.IndexOf("MAC addr:") + ("MAC addr:").Length;
                 int lastComma = result.IndexOf("\n", index);
 
@@ -1713,7 +1714,7 @@ namespace WF6000_Firmware_Update_Tool
             result = _dm_serialPort.Read_waitString(2000, "inc> ");
             Add_LogMessage(enLOGType.NORMAL, result);
 
-            if (string.IsNullOrEmpty(result))
+            if (string.IsNullOrEmpty(result) || !Regex.IsMatch(result, "MAC addr:.*\n"))
             {
                 MessageBox.Show(GetLocalizaionString("String46"));
                 Add_LogMessage(enLOGType.ERROR, GetLocalizaionString("String46"));

@@ -236,6 +236,18 @@ namespace WF6000_Firmware_Update_Tool.Tests
 				Tool_Window.Wait_Until(() => window.Text_Of("textBox_mac") == "aa:bb:cc:dd:ee:ff", "the written MAC address");
 				Assert.Contains("command: mib mac write AA:BB:CC:DD:EE:FF", module.Output);
 				Assert.Contains("MAC addr: aa:bb:cc:dd:ee:ff", module.Ask("mib mac read"));
+
+				// The serial flash loader answers the mib commands with an error, which holds no
+				// address.
+				module.Dispose();
+				using (new Module_Stand_In(PORT, "--mode sf"))
+				{
+					window.Click("button_mac_read");
+					Assert.Equal(Message("String45"), Tool_Window.Close_Message_Box());
+					window.Click("button_mac_write");
+					Assert.Equal(Message("String46"), Tool_Window.Close_Message_Box());
+					Assert.Equal("aa:bb:cc:dd:ee:ff", window.Text_Of("textBox_mac"));
+				}
 			}
 		}
 
