@@ -735,7 +735,10 @@ namespace WF6000_Firmware_Update_Tool
                 mask_serialPort.Close();
                 Thread.Sleep(500);
 
-                Add_LogMessage(enLOGType.SUCCESS, GetLocalizaionString("String13"));
+                if (x_sender._XMODEM_RESULT == XModem_Sender.enXMODEM_RESUL.eOK)
+                    Add_LogMessage(enLOGType.SUCCESS, GetLocalizaionString("String13"));
+                else
+                    Add_LogMessage(enLOGType.FAIL, GetLocalizaionString("String14"));
             }
             catch (Exception ex)
             {
@@ -831,6 +834,7 @@ namespace WF6000_Firmware_Update_Tool
                         if (!prompt.Contains("sf >"))
                         {
                             int debug_reset_retry2 = 3;
+                            retry = 0;
 
                             Add_LogMessage(enLOGType.NORMAL, GetLocalizaionString("String20"));
                             _dm_serialPort.Write("debug reset\r");
@@ -858,8 +862,8 @@ namespace WF6000_Firmware_Update_Tool
                                 {
                                     Add_LogMessage(enLOGType.ERROR, GetLocalizaionString("String22"));
                                     // Post-decrement lets the loop see "inc>" four times (3, 2, 1,
-                                    // 0) before it gives up. Replies that are neither prompt loop
-                                    // again without any limit.
+                                    // 0) before it gives up. Replies that are neither prompt give
+                                    // up after 11 in a row, as in the prompt search above.
                                     if (debug_reset_retry2-- == 0)
                                         break;
 
@@ -868,6 +872,9 @@ namespace WF6000_Firmware_Update_Tool
                                 }
                                 else
                                 {
+                                    if (++retry > 10)
+                                        break;
+
                                     continue;
                                 }
                             }
@@ -1044,6 +1051,10 @@ namespace WF6000_Firmware_Update_Tool
                             new XModem_Sender.DebugMessageCallback(DebugMessageCallback), wait_handle2);
 
                         wait_handle2.WaitOne();
+
+                        // A failed second pass fails the update as a failed first pass does.
+                        if (x_sender2._XMODEM_RESULT != XModem_Sender.enXMODEM_RESUL.eOK)
+                            x_sender = x_sender2;
                     }
 
 
@@ -1086,8 +1097,8 @@ namespace WF6000_Firmware_Update_Tool
 
 
 
-                // Success is judged only from the first sender's result. The result of the
-                // bank-all second pass is not checked here.
+                // Success is judged from x_sender's result; a failed second pass of bank ALL has
+                // taken its place above.
                 if (x_sender._XMODEM_RESULT == XModem_Sender.enXMODEM_RESUL.eOK)
                     Add_LogMessage(enLOGType.SUCCESS, GetLocalizaionString("String13"));
                 else

@@ -23,6 +23,8 @@ namespace WF6000_Firmware_Update_Tool.Tests
 	/// </summary>
 	class Module_Stand_In : IDisposable
 	{
+		[DllImport("libc")] static extern int kill(int pid, int signal);
+
 		public readonly string Path;
 		Process _process;
 		List<string> _lines = new List<string>();
@@ -50,6 +52,14 @@ namespace WF6000_Firmware_Update_Tool.Tests
 		public void Wait_For(string text, int timeout_ms = 60000)
 		{
 			Tool_Window.Wait_Until(() => Output.Contains(text), "the stand-in to print " + text + "\n" + Output, timeout_ms);
+		}
+
+		/// <summary>
+		/// Stops the stand-in where it is (SIGSTOP), as a module that hangs and answers no more.
+		/// </summary>
+		public void Hang()
+		{
+			kill(_process.Id, 19);
 		}
 
 		/// <summary>

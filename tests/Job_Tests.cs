@@ -155,6 +155,34 @@ namespace WF6000_Firmware_Update_Tool.Tests
 		}
 
 		[Fact]
+		public void Update_over_DM_UART0_fails_when_the_module_stops_answering_after_the_reset_or_in_the_second_pass_of_bank_ALL()
+		{
+			string file = Firmware_File.Write("update_hang.bin", 20000, true, 10, 10);
+
+			using (Module_Stand_In module = new Module_Stand_In(PORT))
+			using (Tool_Window window = new Tool_Window())
+			{
+				window.Choose_Port(true, PORT);
+				window.Select_File(file);
+				window.Do(() => window.Control<RadioButton>("radioButton_BANK_ALL").Checked = true);
+				window.Click("button_StartStop");
+				module.Wait_For("command: debug reset");
+				module.Hang();
+				window.Wait_For_Job(Message("String24"));
+				module.Dispose();
+
+				using (Module_Stand_In second = new Module_Stand_In(PORT))
+				{
+					window.Click("button_StartStop");
+					second.Wait_For("image: address 0x50000000");
+					second.Hang();
+					window.Wait_For_Job(Message("String14"));
+					Assert.DoesNotContain(Message("String13"), window.Log);
+				}
+			}
+		}
+
+		[Fact]
 		public void Verify_after_an_update_passes_every_block_and_leaves_the_power_save_mode_as_it_found_it()
 		{
 			string file = Firmware_File.Write("verify.bin", 30000, false, 7, 7);
@@ -213,6 +241,16 @@ namespace WF6000_Firmware_Update_Tool.Tests
 				Assert.Contains("power reset: rom", module.Output);
 				module.Wait_For("boot: inc");
 				Assert.Equal(image, module.Read_Flash(0x50000000, image.Length));
+
+				// A module that stops answering once the transfer has begun fails the update.
+				module.Dispose();
+				using (Module_Stand_In second = new Module_Stand_In(PORT))
+				{
+					window.Click("button_StartStop");
+					second.Wait_For("command: flash xmodem");
+					second.Hang();
+					window.Wait_For_Job(Message("String14"));
+				}
 			}
 		}
 
