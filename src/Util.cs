@@ -30,7 +30,7 @@ namespace WF6000_Firmware_Update_Tool
 		public static void Write_Config(string content, string value)
 		{
 			Configuration config = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
-			if (value != null || value != "")
+			if (value != null && value != "")
 			{
 				// 一度削除を行い、値を追加。
 				config.AppSettings.Settings.Remove(content);
@@ -44,7 +44,7 @@ namespace WF6000_Firmware_Update_Tool
 
 		/// <summary>
 		/// Tries sizes from 30 points down by one until the text fits strictly inside both the
-		/// label's width and height.
+		/// label's width and height; text that does not fit even at 1 point gets 1 point.
 		/// </summary>
 		public static void Adjust_FontSize(Label label, string message)
 		{
@@ -53,15 +53,17 @@ namespace WF6000_Firmware_Update_Tool
 
 			while(true)
 			{
-				SizeF sz = g.MeasureString(message, new Font(label.Font.FontFamily, i, label.Font.Style));
+				Font font = new Font(label.Font.FontFamily, i, label.Font.Style);
+				SizeF sz = g.MeasureString(message, font);
 				int nWidthLen = (int)sz.Width;
 				int nHeightLen = (int)sz.Height;
 
-				if (label.Width > nWidthLen && label.Height > nHeightLen)
+				if ((label.Width > nWidthLen && label.Height > nHeightLen) || i == 1)
 				{
-					label.Font = new Font(label.Font.FontFamily, i, label.Font.Style); // ラベルのサイズに合わせる
+					label.Font = font; // ラベルのサイズに合わせる
 					break;
 				}
+				font.Dispose();
 				i = i - 1;
 			}
 

@@ -21,8 +21,8 @@ namespace WF6000_Firmware_Update_Tool.Tests
 		{
 			string file = Firmware_File.Write("start.bin", 20000, true, 1, 1);
 
-			Util.Write_Config("COMPORT", "");
-			Util.Write_Config("BAUDRATE", "");
+			Util.Write_Config("COMPORT", "COM1");
+			Util.Write_Config("BAUDRATE", "115200");
 			Util.Write_Config("PORTTYPE", "DM_UART0");
 			Tool_Window.Reread_Settings();
 
@@ -103,6 +103,15 @@ namespace WF6000_Firmware_Update_Tool.Tests
 				window.Select_File(other);
 				Assert.Equal(Message("String42"), Tool_Window.Close_Message_Box());
 				Assert.Equal("select_plain.bin", window.Text_Of("label_SelectedFilename"));
+
+				// A name that does not fit the label at any size gets the smallest size.
+				Assert.Equal(1f, window.Get(() =>
+				{
+					Label label = window.Control<Label>("label_SelectedFilename");
+					label.Size = new System.Drawing.Size(10, 2);
+					Util.Adjust_FontSize(label, label.Text);
+					return label.Font.Size;
+				}));
 			}
 		}
 
