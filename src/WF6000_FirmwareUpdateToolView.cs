@@ -1198,8 +1198,8 @@ namespace WF6000_Firmware_Update_Tool
             _dm_serialPort.Write("iwconfig psmode 99\r");
             prompt = _dm_serialPort.ReadLine(1000);
             // If "99" is missing, IndexOf returns -1, so this removes only the first two
-            // characters.
-            prompt = prompt.Remove(0, prompt.IndexOf("99") + 3);
+            // characters; a shorter reply, such as none at all, is removed whole.
+            prompt = prompt.Remove(0, Math.Min(prompt.Length, prompt.IndexOf("99") + 3));
             if (prompt != "OK\n\ninc> ")
             {
                 if (prompt.StartsWith("psmode : "))

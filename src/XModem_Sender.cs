@@ -89,9 +89,6 @@ namespace WF6000_Firmware_Update_Tool
 			_total_bytes = _source_buffer.Length;
 			_continue = true;
 
-			_thread = new Thread(new ThreadStart(this.Sender_Thread_Function));
-			_thread.Start();
-
 			_progresscallback = progresscallback;
 			_debugmessagecallback = debugmessagecallback;
 
@@ -101,6 +98,10 @@ namespace WF6000_Firmware_Update_Tool
 			_display_timer.Elapsed += new System.Timers.ElapsedEventHandler(_display_timer_Elapsed);
 			_display_timer.Interval = _interval;
 			_display_timer.Start();
+
+			// Started last, so that the thread finds the callbacks and the timer in place.
+			_thread = new Thread(new ThreadStart(this.Sender_Thread_Function));
+			_thread.Start();
 		}
 
 		public void Stop()
