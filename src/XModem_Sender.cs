@@ -24,8 +24,8 @@ namespace WF6000_Firmware_Update_Tool
 			eUSER_CANCEL
 		}
 
-		XModem_Sender.enXMODEM_RESUL _xmodem_result = XModem_Sender.enXMODEM_RESUL.eNONE;
-		public XModem_Sender.enXMODEM_RESUL _XMODEM_RESULT
+		enXMODEM_RESUL _xmodem_result = enXMODEM_RESUL.eNONE;
+		public enXMODEM_RESUL _XMODEM_RESULT
 		{
 			get
 			{
