@@ -480,7 +480,7 @@ namespace WF6000_Firmware_Update_Tool
                         double percent = ((double)_sent_size / _send_size) * 100.0;
 
                         label_Transmitted.Text = _sent_size.ToString("N0") + " / " + _send_size.ToString("N0");
-                        label_Speed.Text = ((double)_sent_size / (double)ts.TotalSeconds / 1024).ToString("F1") + " KB/s";
+                        label_Speed.Text = ((double)_sent_size / ts.TotalSeconds / 1024).ToString("F1") + " KB/s";
                         progressBar_xmodem.Value = (int)percent;
                         label_percent.Text = percent.ToString("F1") + " %";
                     }
