@@ -1651,9 +1651,9 @@ namespace WF6000_Firmware_Update_Tool
             {
                 // The text after "MAC addr:" up to the next newline is taken as the address.
                 int index = result.IndexOf("MAC addr:") + ("MAC addr:").Length;
-                int lastComma = result.IndexOf("\n", index);
+                int line_end = result.IndexOf("\n", index);
 
-                string mac = result.Substring(index, lastComma - index).Trim().ToUpper();
+                string mac = result.Substring(index, line_end - index).Trim().ToUpper();
 
                 Add_LogMessage(enLOGType.SUCCESS, mac);
 
@@ -1733,9 +1733,9 @@ namespace WF6000_Firmware_Update_Tool
             else
             {
                 int index = result.IndexOf("MAC addr:") + ("MAC addr:").Length;
-                int lastComma = result.IndexOf("\n", index);
+                int line_end = result.IndexOf("\n", index);
 
-                string mac = result.Substring(index, lastComma - index).Trim();
+                string mac = result.Substring(index, line_end - index).Trim();
 
                 Add_LogMessage(enLOGType.SUCCESS, mac);
 
