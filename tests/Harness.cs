@@ -223,19 +223,22 @@ namespace WF6000_Firmware_Update_Tool.Tests
 		}
 
 		/// <summary>
-		/// Waits for a message box, closes it and returns its text.
+		/// Waits for a message box, closes it and returns its text once its modal loop has ended:
+		/// Mono runs later Invoke calls inside that loop until it ends, and a window closed in there
+		/// never ends its own Application.Run.
 		/// </summary>
 		public static string Close_Message_Box(string title = null)
 		{
 			Form box = null;
 			string text = null;
 
-			Wait_Until(() => (box = Open_Form(form => form.GetType().Name == "MessageBoxForm" && (title == null || form.Text == title))) != null, "a message box");
+			Wait_Until(() => (box = Open_Form(form => form.GetType().Name == "MessageBoxForm" && form.Modal && (title == null || form.Text == title))) != null, "a message box");
 			box.Invoke((MethodInvoker)(() =>
 			{
 				text = (string)box.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(box);
 				box.Close();
 			}));
+			Wait_Until(() => !box.Modal, "the message box's loop to end");
 			return text;
 		}
 
